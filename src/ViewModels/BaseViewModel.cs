@@ -2,7 +2,7 @@ namespace Dormeto.ViewModels
 {
     using Xamarin.Forms;
 
-    using Dormeto.Helpers;
+    using MvvmHelpers;
     using Dormeto.Models;
     using Dormeto.Services;
 

@@ -7,7 +7,7 @@ namespace Dormeto.ViewModels
     using Xamarin.Forms;
     using Microsoft.Azure.Mobile.Analytics;
 
-    using Dormeto.Helpers;
+    using MvvmHelpers;
     using Dormeto.ViewModels;
     using Dormeto.Views;
     using Dormeto.Models;

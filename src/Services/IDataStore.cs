@@ -1,0 +1,9 @@
+namespace Dormeto.Services
+{
+    /// <summary>
+    /// Data store.
+    /// </summary>
+    public interface IDataStore<T>
+    {
+    }
+}

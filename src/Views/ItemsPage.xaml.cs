@@ -1,0 +1,28 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using Dormeto.ViewModels;
+
+namespace Dormeto.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ItemsPage : ContentPage
+    {
+        readonly ItemsViewModel viewModel;
+
+        public ItemsPage()
+        {
+            InitializeComponent();
+
+            BindingContext = viewModel = new ItemsViewModel();
+        }
+
+        /// <summary>
+        /// Stops the view model's polling.
+        /// </summary>
+        public void Disconnect()
+        {
+            viewModel.Disconnect();
+        }
+    }
+}
