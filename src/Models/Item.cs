@@ -1,5 +1,8 @@
 namespace Dormeto.Models
 {
+    using System.Globalization;
+    using System.Text.RegularExpressions;
+
     using MvvmHelpers;
 
     /// <summary>
@@ -18,14 +21,28 @@ namespace Dormeto.Models
         public string Description
         {
             get { return description; }
-            set { SetProperty(ref description, value); }
+            set
+            {
+                SetProperty(ref description, value);
+
+                // Every reading that begins with a number goes into the history, repeated or not.
+                var number = Regex.Match(value ?? string.Empty, @"^-?\d+(\.\d+)?");
+                if (number.Success)
+                    Points.Add(double.Parse(number.Value, CultureInfo.InvariantCulture));
+            }
         }
+
+        /// <summary>
+        /// Gets the history of readings.
+        /// </summary>
+        public ObservableRangeCollection<double> Points { get; } = new ObservableRangeCollection<double>();
 
         /// <summary>
         /// Drops the history of readings.
         /// </summary>
         public void ClearPoints()
         {
+            Points.Clear();
         }
     }
 }

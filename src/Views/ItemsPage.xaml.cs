@@ -1,3 +1,5 @@
+using System;
+
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -15,6 +17,17 @@ namespace Dormeto.Views
             InitializeComponent();
 
             BindingContext = viewModel = new ItemsViewModel();
+            viewModel.LoadItemsCommand.Execute(null);
+        }
+
+        private void Connect_Clicked(object sender, EventArgs e)
+        {
+            viewModel.Connect();
+        }
+
+        private void Disconnect_Clicked(object sender, EventArgs e)
+        {
+            Disconnect();
         }
 
         /// <summary>

@@ -65,6 +65,8 @@ namespace Dormeto.Platform
             return result.Task.GetAwaiter().GetResult();
         }
 
+        public static void Invoke(Action action) => Invoke(() => { action(); return true; });
+
         public bool IsInvokeRequired => Thread.CurrentThread != mainThread;
 
         public void BeginInvokeOnMainThread(Action action) => queue.Add(action);

@@ -2,6 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xunit;
 using Dormeto.Models;
@@ -16,14 +21,14 @@ namespace Dormeto.Tests
 {
     public class AppTests
     {
-        protected readonly string propertiesFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
+        readonly string propertiesFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
 
         public AppTests()
         {
             Environment.SetEnvironmentVariable("DORMETO_PROPERTIES", propertiesFile);
         }
 
-        protected static Page Detail(App app) => ((NavigationPage)((MasterDetailPage)app.MainPage).Detail).CurrentPage;
+        static Page Detail(App app) => ((NavigationPage)((MasterDetailPage)app.MainPage).Detail).CurrentPage;
 
         static IList<View> Views(Page page) => ((StackLayout)((ContentPage)page).Content).Children;
 
@@ -36,8 +41,32 @@ namespace Dormeto.Tests
             var shown = entries.Select(e => e.Text).ToArray();
             entries[0].Text = ipAddress;
             entries[1].Text = port;
-            ((IMenuItemController)page.ToolbarItems.Single(i => i.Text == "Save")).Activate();
+            Activate(page, "Save");
             return shown;
+        }
+
+        static void Activate(Page page, string text) =>
+            ((IMenuItemController)page.ToolbarItems.Single(i => i.Text == text)).Activate();
+
+        /// <summary>
+        /// Starts the app with 127.0.0.1 and the listener's port saved, and returns the items page it shows.
+        /// </summary>
+        Page StartItemsPage(TcpListener listener)
+        {
+            listener.Start();
+            File.WriteAllText(propertiesFile, $"{{\"IpAddress\":\"127.0.0.1\",\"Port\":\"{((IPEndPoint)listener.LocalEndpoint).Port}\"}}");
+            var app = Host.Start();
+            return Host.Invoke(() => Detail(app));
+        }
+
+        static void WaitFor(Func<bool> condition)
+        {
+            var until = DateTime.Now.AddSeconds(5);
+            while (!Host.Invoke(condition))
+            {
+                Assert.True(DateTime.Now < until, "timed out");
+                Thread.Sleep(100);
+            }
         }
 
         [Fact]
@@ -106,6 +135,63 @@ namespace Dormeto.Tests
                 Assert.False(master.IsPresented);
                 return list;
             });
+        }
+
+        [Fact]
+        public void ConnectShowsTheServersReadings()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            var page = StartItemsPage(listener);
+            var body = Encoding.UTF8.GetBytes("[{\"Text\":\"CPU Temp\",\"Description\":\"45.5 °C\"},{\"Text\":\"GPU Load\",\"Description\":\"12 %\"}]");
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    using var client = await listener.AcceptTcpClientAsync();
+                    var stream = client.GetStream();
+                    await stream.ReadAsync(new byte[4096]);
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n"));
+                    await stream.WriteAsync(body);
+                }
+            });
+            var items = ((ListView)((ContentPage)page).Content).ItemsSource.Cast<Item>().ToList();
+            try
+            {
+                Host.Invoke(() => Activate(page, "Connect"));
+                WaitFor(() => items.Single(i => i.Text == "GPU Load").Description == "12 %");
+                Host.Invoke(() =>
+                {
+                    Assert.Equal("45.5 °C", items.Single(i => i.Text == "CPU Temp").Description);
+                    Assert.All(items, i => Assert.Equal(i.Text == "CPU Temp" || i.Text == "GPU Load", i.Points.Any()));
+                    Assert.Equal(4, items.Count(i => i.Description == ""));
+                });
+            }
+            finally
+            {
+                Host.Invoke(() => Activate(page, "Disconnect"));
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void UnansweredRequestsClearTheReadings()
+        {
+            // The listener never takes the connection, so each request waits without an answer.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            var page = StartItemsPage(listener);
+            var items = ((ItemsViewModel)page.BindingContext).Items;
+            Host.Invoke(() =>
+            {
+                foreach (var item in items)
+                    item.Description = "50 %";
+                Activate(page, "Connect");
+            });
+
+            WaitFor(() => items.All(i => i.Description == ""));
+            Host.Invoke(() => Assert.All(items, i => Assert.Single(i.Points)));
+            Host.Invoke(() => Activate(page, "Disconnect"));
+            WaitFor(() => items.All(i => !i.Points.Any()));
+            listener.Stop();
         }
     }
 }
