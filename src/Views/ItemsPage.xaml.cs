@@ -3,6 +3,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
+using Dormeto.Models;
 using Dormeto.ViewModels;
 
 namespace Dormeto.Views
@@ -18,6 +19,17 @@ namespace Dormeto.Views
 
             BindingContext = viewModel = new ItemsViewModel();
             viewModel.LoadItemsCommand.Execute(null);
+        }
+
+        async void OnItemSelected(object sender, SelectedItemChangedEventArgs args)
+        {
+            // Clearing the selection raises this again with null, which is skipped.
+            var item = args.SelectedItem as Item;
+            if (item == null)
+                return;
+
+            await Navigation.PushAsync(new ItemDetailPage(new ItemDetailViewModel(item)));
+            ((ListView)sender).SelectedItem = null;
         }
 
         private void Connect_Clicked(object sender, EventArgs e)

@@ -193,5 +193,21 @@ namespace Dormeto.Tests
             WaitFor(() => items.All(i => !i.Points.Any()));
             listener.Stop();
         }
+
+        [Fact]
+        public void SelectingASensorOpensItsDetail()
+        {
+            File.WriteAllText(propertiesFile, "{\"IpAddress\":\"127.0.0.1\"}");
+            var app = Host.Start();
+            Host.Invoke(() =>
+            {
+                var list = (ListView)((ContentPage)Detail(app)).Content;
+                list.SelectedItem = list.ItemsSource.Cast<Item>().Single(i => i.Text == "CPU Load");
+
+                var detail = Assert.IsType<ItemDetailPage>(Detail(app));
+                Assert.Equal("CPU Load", detail.Title);
+                Assert.Null(list.SelectedItem);
+            });
+        }
     }
 }
