@@ -56,13 +56,9 @@ namespace Dormeto.Platform
         /// </summary>
         public static T Invoke<T>(Func<T> func)
         {
-            var result = new TaskCompletionSource<T>();
-            queue.Add(() =>
-            {
-                try { result.SetResult(func()); }
-                catch (Exception ex) { result.SetException(ex); }
-            });
-            return result.Task.GetAwaiter().GetResult();
+            var task = new Task<T>(func);
+            queue.Add(task.RunSynchronously);
+            return task.GetAwaiter().GetResult();
         }
 
         public static void Invoke(Action action) => Invoke(() => { action(); return true; });

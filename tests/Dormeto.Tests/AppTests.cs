@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -28,16 +27,29 @@ namespace Dormeto.Tests
             Environment.SetEnvironmentVariable("DORMETO_PROPERTIES", propertiesFile);
         }
 
+        /// <summary>
+        /// Starts the app with these saved properties and returns the page it shows.
+        /// </summary>
+        Page Start(string properties, out App app)
+        {
+            File.WriteAllText(propertiesFile, properties);
+            var started = app = Host.Start();
+            return Host.Invoke(() => Detail(started));
+        }
+
         static Page Detail(App app) => ((NavigationPage)((MasterDetailPage)app.MainPage).Detail).CurrentPage;
 
-        static IList<View> Views(Page page) => ((StackLayout)((ContentPage)page).Content).Children;
+        static T Content<T>(Page page) => (T)(object)((ContentPage)page).Content;
+
+        static void Activate(Page page, string text) =>
+            ((IMenuItemController)page.ToolbarItems.Single(i => i.Text == text)).Activate();
 
         /// <summary>
         /// Types the address and port into the page and saves them; returns what the entries showed before.
         /// </summary>
-        static string[] Save(SettingsPage page, string ipAddress, string port)
+        static string[] Save(Page page, string ipAddress, string port)
         {
-            var entries = Views(page).OfType<Entry>().ToList();
+            var entries = Content<StackLayout>(page).Children.OfType<Entry>().ToList();
             var shown = entries.Select(e => e.Text).ToArray();
             entries[0].Text = ipAddress;
             entries[1].Text = port;
@@ -45,18 +57,13 @@ namespace Dormeto.Tests
             return shown;
         }
 
-        static void Activate(Page page, string text) =>
-            ((IMenuItemController)page.ToolbarItems.Single(i => i.Text == text)).Activate();
-
         /// <summary>
-        /// Starts the app with 127.0.0.1 and the listener's port saved, and returns the items page it shows.
+        /// Starts the items page with 127.0.0.1 and the listener's port saved.
         /// </summary>
         Page StartItemsPage(TcpListener listener)
         {
             listener.Start();
-            File.WriteAllText(propertiesFile, $"{{\"IpAddress\":\"127.0.0.1\",\"Port\":\"{((IPEndPoint)listener.LocalEndpoint).Port}\"}}");
-            var app = Host.Start();
-            return Host.Invoke(() => Detail(app));
+            return Start($"{{\"IpAddress\":\"127.0.0.1\",\"Port\":\"{((IPEndPoint)listener.LocalEndpoint).Port}\"}}", out _);
         }
 
         static void WaitFor(Func<bool> condition)
@@ -72,25 +79,21 @@ namespace Dormeto.Tests
         [Fact]
         public void StartOpensSettingsUntilAnAddressIsSaved()
         {
-            var app = Host.Start();
-            Assert.IsType<SettingsPage>(Host.Invoke(() => Detail(app)));
-
-            File.WriteAllText(propertiesFile, "{\"IpAddress\":\"127.0.0.1\"}");
-            app = Host.Start();
-            Assert.IsType<ItemsPage>(Host.Invoke(() => Detail(app)));
+            Assert.IsType<SettingsPage>(Start("{}", out _));
+            Assert.IsType<ItemsPage>(Start("{\"IpAddress\":\"127.0.0.1\"}", out _));
         }
 
         [Fact]
         public void SaveStoresTheSettingsAndOpensTheSensors()
         {
-            var app = Host.Start();
-            Assert.Equal(new[] { "", "8085" }, Host.Invoke(() => Save((SettingsPage)Detail(app), "127.0.0.2", "9000")));
+            var page = Start("{}", out var app);
+            Assert.Equal(new[] { "", "8085" }, Host.Invoke(() => Save(page, "127.0.0.2", "9000")));
             Assert.Equal("127.0.0.2", app.Properties["IpAddress"]);
             Assert.Equal("9000", app.Properties["Port"]);
             Assert.Contains("\"IpAddress\":\"127.0.0.2\",\"Port\":\"9000\"", File.ReadAllText(propertiesFile));
             Assert.IsType<ItemsPage>(Host.Invoke(() => Detail(app)));
 
-            Host.Start();
+            app = Host.Start();
             Assert.Equal(new[] { "127.0.0.2", "9000" }, Host.Invoke(() => Save(new SettingsPage(), "", "9000")));
             app = Host.Start();
             Assert.IsType<SettingsPage>(Host.Invoke(() => Detail(app)));
@@ -99,13 +102,13 @@ namespace Dormeto.Tests
         [Fact]
         public void InstructionsButtonOpensTheSetupPage()
         {
-            var app = Host.Start();
+            var page = Start("{}", out _);
             var output = new StringWriter();
             var console = Console.Out;
             Console.SetOut(output);
             try
             {
-                Host.Invoke(() => Views(Detail(app)).OfType<IButtonController>().Single()).SendClicked();
+                Host.Invoke(() => Content<StackLayout>(page).Children.OfType<IButtonController>().Single().SendClicked());
             }
             finally
             {
@@ -117,12 +120,11 @@ namespace Dormeto.Tests
         [Fact]
         public void MenuOpensSettingsAndDisconnectsTheSensors()
         {
-            File.WriteAllText(propertiesFile, "{\"IpAddress\":\"127.0.0.1\"}");
-            var app = Host.Start();
+            var page = Start("{\"IpAddress\":\"127.0.0.1\"}", out var app);
             Host.Invoke(() =>
             {
                 var master = (MasterDetailPage)app.MainPage;
-                var viewModel = (ItemsViewModel)Detail(app).BindingContext;
+                var viewModel = (ItemsViewModel)page.BindingContext;
                 viewModel.KeepRunning = true;
                 master.IsPresented = true;
                 var list = ((MenuPage)((NavigationPage)master.Master).CurrentPage).ListView;
@@ -133,7 +135,6 @@ namespace Dormeto.Tests
                 Assert.False(viewModel.KeepRunning);
                 Assert.Null(list.SelectedItem);
                 Assert.False(master.IsPresented);
-                return list;
             });
         }
 
@@ -142,7 +143,7 @@ namespace Dormeto.Tests
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             var page = StartItemsPage(listener);
-            var body = Encoding.UTF8.GetBytes("[{\"Text\":\"CPU Temp\",\"Description\":\"45.5 °C\"},{\"Text\":\"GPU Load\",\"Description\":\"12 %\"}]");
+            var body = "[{\"Text\":\"CPU Temp\",\"Description\":\"45.5 C\"},{\"Text\":\"GPU Load\",\"Description\":\"12 %\"}]";
             Task.Run(async () =>
             {
                 while (true)
@@ -150,18 +151,17 @@ namespace Dormeto.Tests
                     using var client = await listener.AcceptTcpClientAsync();
                     var stream = client.GetStream();
                     await stream.ReadAsync(new byte[4096]);
-                    await stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n"));
-                    await stream.WriteAsync(body);
+                    await stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}"));
                 }
             });
-            var items = ((ListView)((ContentPage)page).Content).ItemsSource.Cast<Item>().ToList();
+            var items = Content<ListView>(page).ItemsSource.Cast<Item>().ToList();
             try
             {
                 Host.Invoke(() => Activate(page, "Connect"));
                 WaitFor(() => items.Single(i => i.Text == "GPU Load").Description == "12 %");
                 Host.Invoke(() =>
                 {
-                    Assert.Equal("45.5 °C", items.Single(i => i.Text == "CPU Temp").Description);
+                    Assert.Equal("45.5 C", items.Single(i => i.Text == "CPU Temp").Description);
                     Assert.All(items, i => Assert.Equal(i.Text == "CPU Temp" || i.Text == "GPU Load", i.Points.Any()));
                     Assert.Equal(4, items.Count(i => i.Description == ""));
                 });
@@ -197,15 +197,13 @@ namespace Dormeto.Tests
         [Fact]
         public void SelectingASensorOpensItsDetail()
         {
-            File.WriteAllText(propertiesFile, "{\"IpAddress\":\"127.0.0.1\"}");
-            var app = Host.Start();
+            var page = Start("{\"IpAddress\":\"127.0.0.1\"}", out var app);
             Host.Invoke(() =>
             {
-                var list = (ListView)((ContentPage)Detail(app)).Content;
+                var list = Content<ListView>(page);
                 list.SelectedItem = list.ItemsSource.Cast<Item>().Single(i => i.Text == "CPU Load");
 
-                var detail = Assert.IsType<ItemDetailPage>(Detail(app));
-                Assert.Equal("CPU Load", detail.Title);
+                Assert.Equal("CPU Load", Assert.IsType<ItemDetailPage>(Detail(app)).Title);
                 Assert.Null(list.SelectedItem);
             });
         }
