@@ -93,7 +93,7 @@ namespace Dormeto.Tests
             Assert.Contains("\"IpAddress\":\"127.0.0.2\",\"Port\":\"9000\"", File.ReadAllText(propertiesFile));
             Assert.IsType<ItemsPage>(Host.Invoke(() => Detail(app)));
 
-            app = Host.Start();
+            Host.Start();
             Assert.Equal(new[] { "127.0.0.2", "9000" }, Host.Invoke(() => Save(new SettingsPage(), "", "9000")));
             app = Host.Start();
             Assert.IsType<SettingsPage>(Host.Invoke(() => Detail(app)));
