@@ -56,13 +56,13 @@ namespace Dormeto.ViewModels
                 try
                 {
                     var get_task = RestService.GetItemsAsync(IpAddress, Port);
-                    // The response only counts if it arrives within one second and the user has
-                    // not disconnected meanwhile; a late or post-disconnect answer falls to the
-                    // clearing branch instead.
-                    if (await Task.WhenAny(get_task, Task.Delay(1000)) == get_task && KeepRunning)
+                    // The response only counts if it arrives within one second without failing and
+                    // the user has not disconnected meanwhile; a late, failed or post-disconnect
+                    // answer falls to the clearing branch instead.
+                    if (await Task.WhenAny(get_task, Task.Delay(1000)) == get_task
+                        && get_task.Status == TaskStatus.RanToCompletion && KeepRunning)
                     {
-                        // Result is safe to read here because WhenAny has already returned this
-                        // task as completed.
+                        // Result is safe to read here because this task has completed successfully.
                         foreach (var item in get_task.Result)
                         {
                             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>

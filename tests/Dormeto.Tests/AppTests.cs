@@ -174,24 +174,30 @@ namespace Dormeto.Tests
         }
 
         [Fact]
-        public void UnansweredRequestsClearTheReadings()
+        public void UnansweredOrRefusedRequestsClearTheReadings()
         {
             // The listener never takes the connection, so each request waits without an answer.
             var listener = new TcpListener(IPAddress.Loopback, 0);
             var page = StartItemsPage(listener);
             var items = ((ItemsViewModel)page.BindingContext).Items;
-            Host.Invoke(() =>
+            void Connect() => Host.Invoke(() =>
             {
                 foreach (var item in items)
                     item.Description = "50 %";
                 Activate(page, "Connect");
             });
 
+            Connect();
             WaitFor(() => items.All(i => i.Description == ""));
             Host.Invoke(() => Assert.All(items, i => Assert.Single(i.Points)));
             Host.Invoke(() => Activate(page, "Disconnect"));
             WaitFor(() => items.All(i => !i.Points.Any()));
             listener.Stop();
+
+            // Once the listener has stopped, each request is refused at once.
+            Connect();
+            WaitFor(() => items.All(i => i.Description == ""));
+            Host.Invoke(() => Activate(page, "Disconnect"));
         }
 
         [Fact]
