@@ -19,6 +19,7 @@ namespace Dormeto.ViewModels
         public bool KeepRunning = false;
         string IpAddress = null;
         string Port = null;
+        int connection = 0;
 
         public ItemsViewModel()
         {
@@ -40,7 +41,7 @@ namespace Dormeto.ViewModels
 
             Analytics.TrackEvent("Connect Clicked");
             KeepRunning = true;
-            RunUpdate();
+            RunUpdate(++connection);
         }
 
         public void Disconnect()
@@ -49,7 +50,7 @@ namespace Dormeto.ViewModels
             KeepRunning = false;
         }
 
-        private void RunUpdate()
+        private void RunUpdate(int connection)
         {
             Task.Factory.StartNew(async () =>
             {
@@ -104,21 +105,22 @@ namespace Dormeto.ViewModels
                 }
                 finally
                 {
-                    // Each pass schedules the next only while connected, so polling stops on its
-                    // own after Disconnect without cancelling anything.
-                    if (KeepRunning)
-                        UpdateUI();
+                    // Each pass schedules the next only while connected and no later Connect has
+                    // started a loop of its own, so polling stops on its own after Disconnect
+                    // without cancelling anything.
+                    if (KeepRunning && connection == this.connection)
+                        UpdateUI(connection);
                 }
             });
         }
 
-        private void UpdateUI()
+        private void UpdateUI(int connection)
         {
             // Returning false makes the timer fire once; RunUpdate re-arms it, giving one request
             // per second plus request time.
             Device.StartTimer(TimeSpan.FromSeconds(1), () => 
             {
-                RunUpdate();
+                RunUpdate(connection);
                 return false;
             });
         }
